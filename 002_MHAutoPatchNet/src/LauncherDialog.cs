@@ -45,6 +45,20 @@ public abstract class LauncherDialog : Form
     /// <summary>The inner width every dialog lays its text out in.</summary>
     protected int ContentWidth { get; }
 
+    /// <summary>
+    /// Scales logical units by the screen's DPI over 96, as the framework's own does (which Mono
+    /// lacks).
+    /// </summary>
+    protected new int LogicalToDeviceUnits(int value) => (int)Math.Round(value * ScreenDpi / 96.0);
+
+    private static readonly float ScreenDpi = ReadScreenDpi();
+
+    private static float ReadScreenDpi()
+    {
+        using var screen = Graphics.FromHwnd(IntPtr.Zero);
+        return screen.DpiX;
+    }
+
     protected string L(string key) => _lang.L(key);
     protected string Lf(string key, params object?[] args) => _lang.Lf(key, args);
     protected Font UiFont(float size, FontStyle style = FontStyle.Regular) => _lang.UiFont(size, style);

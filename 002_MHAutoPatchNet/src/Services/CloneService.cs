@@ -60,8 +60,8 @@ public class CloneService
 
     /// <summary>A destination inside the source folder would copy its own output (or loop forever).</summary>
     public bool IsInsideGameFolder(string destination) =>
-        (Path.GetFullPath(destination).TrimEnd('\\', '/') + "\\")
-            .StartsWith(GameDir + @"\", StringComparison.OrdinalIgnoreCase);
+        (Path.GetFullPath(destination).TrimEnd('\\', '/') + Path.DirectorySeparatorChar)
+            .StartsWith(GameDir + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
 
     /// <summary>Every "BaseName #N" folder already in destination, ascending.</summary>
     public List<int> ExistingClones(string destination)
@@ -214,10 +214,10 @@ public class CloneService
                     var dst = Path.Combine(partial, rel);
                     Directory.CreateDirectory(Path.GetDirectoryName(dst)!);
 
-                    await using var input = await OpenSharedAsync(src, rel, ct);
+                    using var input = await OpenSharedAsync(src, rel, ct);
                     // The partial starts empty, so CreateNew only fails if the list names a file
                     // twice.
-                    await using var output = new FileStream(dst, FileMode.CreateNew,
+                    using var output = new FileStream(dst, FileMode.CreateNew,
                         FileAccess.Write, FileShare.None, 65536, FileOptions.SequentialScan);
                     int read;
                     while ((read = await input.ReadAsync(buf, ct)) > 0)
@@ -231,6 +231,8 @@ public class CloneService
                         if ((DateTime.UtcNow - lastReport).TotalMilliseconds >= 50)
                         { lastReport = DateTime.UtcNow; progress.Report((done, rel)); }
                     }
+                    // Closed first, so a last buffered write can't stamp the copy afterwards.
+                    output.Dispose();
                     // Same timestamp as the original.
                     try { File.SetLastWriteTimeUtc(dst, File.GetLastWriteTimeUtc(src)); } catch { }
                 }
@@ -353,10 +355,10 @@ public class CloneService
     /// </summary>
     private const int ProcessQueryLimitedInformation = 0x1000;
 
-    private static string? ImagePath(int pid)
+    internal static string? ImagePath(int pid)
     {
         var handle = OpenProcess(ProcessQueryLimitedInformation, false, pid);
-        if (handle == nint.Zero) return null;
+        if (handle == IntPtr.Zero) return null;
         try
         {
             var sb = new StringBuilder(1024);
