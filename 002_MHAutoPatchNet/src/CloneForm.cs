@@ -72,8 +72,17 @@ public class CloneForm : LauncherDialog
         AcceptButton = _start;
         CancelButton = _close;
 
-        // Checking one radio button unchecks the other, so one handler sees every switch.
-        _samePlace.CheckedChanged += (_, _) => UpdatePlan();
+        // The two radio buttons sit in different rows, so each unchecks the other itself.
+        _samePlace.CheckedChanged += (_, _) =>
+        {
+            if (_samePlace.Checked) _otherPlace.Checked = false;
+            UpdatePlan();
+        };
+        _otherPlace.CheckedChanged += (_, _) =>
+        {
+            if (_otherPlace.Checked) _samePlace.Checked = false;
+            UpdatePlan();
+        };
         _otherFolder.TextChanged += (_, _) =>
         {
             _otherPlace.Checked = true;

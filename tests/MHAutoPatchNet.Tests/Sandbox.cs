@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 
@@ -13,7 +14,6 @@ internal sealed class Sandbox : IDisposable
 {
     public static readonly string Stubs = FindStubs(AppDomain.CurrentDomain.BaseDirectory);
     private static string? _gameExe;
-    private readonly List<Process> _games = new();
 
     public string Root { get; } = Path.Combine(Path.GetTempPath(), "mhautopatch-test-" + Guid.NewGuid().ToString("N"));
     public string State => Path.Combine(Root, "state");
@@ -44,20 +44,22 @@ internal sealed class Sandbox : IDisposable
         return game;
     }
 
-    /// <summary>Starts the stand-in game (stubs/game.c) as Game.exe from the folder.</summary>
-    public Process StartGame(string folder)
+    /// <summary>Puts the stand-in game (stubs/game.c) in the folder as Game.exe.</summary>
+    public static void InstallGame(string folder)
     {
         if (_gameExe == null)
         {
             _gameExe = Path.Combine(Path.GetTempPath(), "mhautopatch-test-game-" + Guid.NewGuid().ToString("N"));
             Run("gcc", $"-o \"{_gameExe}\" \"{Path.Combine(Stubs, "game.c")}\"");
         }
-        var exe = Path.Combine(folder, "Game.exe");
-        File.Copy(_gameExe, exe, true);
-        Run("chmod", $"+x \"{exe}\"");
-        var game = Process.Start(new ProcessStartInfo(exe) { UseShellExecute = false })!;
-        _games.Add(game);
-        return game;
+        File.Copy(_gameExe, Path.Combine(folder, "Game.exe"), true);
+    }
+
+    /// <summary>Starts the stand-in game from the folder.</summary>
+    public Process StartGame(string folder)
+    {
+        InstallGame(folder);
+        return Process.Start(new ProcessStartInfo(Path.Combine(folder, "Game.exe")) { UseShellExecute = false })!;
     }
 
     public static void Run(string file, string arguments)
@@ -71,10 +73,10 @@ internal sealed class Sandbox : IDisposable
 
     public void Dispose()
     {
-        foreach (var game in _games)
+        foreach (var game in Process.GetProcessesByName("Game"))
         {
-            if (!game.HasExited) game.Kill();
-            game.Dispose();
+            game.Kill();
+            game.WaitForExit();
         }
         try { Directory.Delete(Root, true); } catch (IOException) { }
     }
@@ -83,13 +85,38 @@ internal sealed class Sandbox : IDisposable
 /// <summary>Drives a window from a test as a person would, on the test's own thread.</summary>
 internal static class Ui
 {
-    /// <summary>Runs the test with a WinForms synchronization context, as in the program.</summary>
+    /// <summary>
+    /// Every window lives on this one thread, as in the program: Mono's WinForms synchronization
+    /// context posts to the thread that first used it.
+    /// </summary>
+    private static readonly BlockingCollection<Action> Work = StartUiThread();
+
+    private static BlockingCollection<Action> StartUiThread()
+    {
+        var work = new BlockingCollection<Action>();
+        var thread = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            foreach (var action in work.GetConsumingEnumerable()) action();
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return work;
+    }
+
+    /// <summary>Runs the test on the UI thread.</summary>
     public static void Run(Action test)
     {
-        var previous = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-        try { test(); }
-        finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        Exception? failure = null;
+        using var done = new ManualResetEventSlim();
+        Work.Add(() =>
+        {
+            try { test(); }
+            catch (Exception e) { failure = e; }
+            finally { done.Set(); }
+        });
+        done.Wait();
+        if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
     }
 
     /// <summary>Pumps the message loop until the condition holds.</summary>
@@ -102,6 +129,30 @@ internal static class Ui
             Application.DoEvents();
             Thread.Sleep(10);
         }
+    }
+
+    /// <summary>
+    /// Opens a modal window and drives it a step each tick of the message loop (the test's asserts
+    /// included) until a step returns true, then closes it.
+    /// </summary>
+    public static void Modal(Func<Form, bool> which, Action open, Func<Form, bool> step)
+    {
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        Exception? failure = null;
+        timer.Tick += (_, _) =>
+        {
+            if (Application.OpenForms.Cast<Form>().FirstOrDefault(which) is not { } form) return;
+            try
+            {
+                if (!step(form)) return;
+            }
+            catch (Exception e) { failure = e; }
+            timer.Stop();
+            form.Close();
+        };
+        timer.Start();
+        open();
+        if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
     }
 
     public static IEnumerable<Control> All(Control parent) =>
