@@ -161,6 +161,7 @@ public class CloneForm : LauncherDialog
         var files = _files!;
         var numbers = _numbers;
         var perCopy = files.Sum(f => f.Size);
+        var total = perCopy * numbers.Count;
         var made = new List<int>();
         var shortcuts = false;
         string status;
@@ -174,7 +175,7 @@ public class CloneForm : LauncherDialog
             for (var i = 0; i < numbers.Count; i++)
             {
                 var copy = i + 1;
-                long before = perCopy * i, total = perCopy * numbers.Count;
+                var before = perCopy * i;
                 var progress = new Progress<(long Done, string Current)>(p =>
                 {
                     if (_cancel == null || _cancel.IsCancellationRequested) return;
