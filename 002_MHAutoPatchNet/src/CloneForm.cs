@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using MHAutoPatchNet.Config;
 using MHAutoPatchNet.Services;
@@ -93,7 +92,7 @@ public class CloneForm : LauncherDialog
         _start.Click += OnStartClicked;
         _openFolder.Click += (_, _) =>
         {
-            if (Destination is { } folder) Process.Start(new ProcessStartInfo("explorer.exe", $"\"{folder}\"") { UseShellExecute = true })?.Dispose();
+            if (Destination is { } folder) OpenWithExplorer(folder);
         };
         _close.Click += (_, _) => Close();
         Load += async (_, _) =>

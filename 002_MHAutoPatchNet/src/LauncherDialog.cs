@@ -211,6 +211,25 @@ public abstract class LauncherDialog : Form
         }
     }
 
+    /// <summary>
+    /// Opens a folder, or an address in the default browser, through Explorer. An empty target, or
+    /// one that fails to open, loses nothing.
+    /// </summary>
+    internal static void OpenWithExplorer(string target)
+    {
+        if (target.Length == 0) return;
+        try
+        {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("explorer.exe", $"\"{target}\"")
+            {
+                UseShellExecute = true,
+            })?.Dispose();
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+        }
+    }
+
     protected override void OnHandleCreated(EventArgs e)
     {
         // DWM attributes need a live handle. Setting them here also reapplies them if the handle

@@ -65,7 +65,7 @@ public class MainForm : Form
         _cloneButton = AddButton(skin.CloneButton, OpenClone);
         _fixEacButton = AddButton(skin.FixEacButton, OpenFixEac);
         foreach (var link in skin.LinkButtons)
-            AddButton(link, () => OpenLink(link.Url));
+            AddButton(link, () => LauncherDialog.OpenWithExplorer(link.Url));
 
         _status = AddLabel(skin.StatusLabel, "");
         AddLabel(skin.PatcherVersionLabel, "v" + typeof(MainForm).Assembly.GetName().Version!.ToString(3));
@@ -151,22 +151,6 @@ public class MainForm : Form
         {
             _statusKey = null;
             _status.Text = ex.Message;
-        }
-    }
-
-    /// <summary>
-    /// Explorer opens the address in the default browser. A link with no address, or one that
-    /// fails to open, loses nothing.
-    /// </summary>
-    private static void OpenLink(string url)
-    {
-        if (url.Length == 0) return;
-        try
-        {
-            Process.Start(new ProcessStartInfo("explorer.exe", $"\"{url}\"") { UseShellExecute = true })?.Dispose();
-        }
-        catch (Win32Exception)
-        {
         }
     }
 
