@@ -244,8 +244,7 @@ public class FixEacForm : LauncherDialog
         }
         if (sendError != null)
         {
-            // Index 1 is the ReportStep marker.
-            _markers[1].State = StepState.Failed;
+            _markers[ReportStep - 1].State = StepState.Failed;
         }
 
         var report = result.ReportName;

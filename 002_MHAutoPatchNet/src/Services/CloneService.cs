@@ -95,7 +95,7 @@ public class CloneService
         for (var n = 1; free.Count < count && n < 1000; n++)
         {
             if (Directory.Exists(CloneDir(destination, n))) continue;
-            if (Directory.Exists(CloneDir(destination, n) + ".partial")) continue;
+            if (Directory.Exists(CloneDir(destination, n) + PartialSuffix)) continue;
             // Numbers already used beside the game stay taken even when cloning elsewhere, since
             // the desktop shortcut name is the same.
             if (Directory.Exists(CloneDir(DefaultDestination, n))) continue;
@@ -159,7 +159,7 @@ public class CloneService
     {
         try
         {
-            foreach (var dir in Directory.EnumerateDirectories(destination, BaseName + " #*.partial"))
+            foreach (var dir in Directory.EnumerateDirectories(destination, BaseName + " #*" + PartialSuffix))
                 DeleteQuietly(dir);
         }
         catch { }
@@ -188,7 +188,7 @@ public class CloneService
         Task.Run(async () =>
         {
             var final = CloneDir(destination, n);
-            var partial = final + ".partial";
+            var partial = final + PartialSuffix;
             // This check sits outside the try, so an existing clone refuses the copy without
             // deleting anything.
             if (Directory.Exists(final))
