@@ -7,9 +7,9 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 game=${1:-${TMPDIR:-/tmp}/mhautopatch-try/Game}
-dotnet build "$root/002_MHAutoPatchNet" -nologo -v q
+dotnet build "$root/MHAutoPatchNet" -nologo -v q
 mkdir -p "$game/EasyAntiCheat/Logs" "$game/Log" "$game/data"
-cp -r "$root/002_MHAutoPatchNet/bin/Debug/net48/." "$game/"
+cp -r "$root/MHAutoPatchNet/bin/Debug/net48/." "$game/"
 gcc -O2 -o "$game/Game.exe" "$root/stubs/game.c"
 cp "$root/stubs/EasyAntiCheat_Setup.exe" "$game/EasyAntiCheat/"
 [ -f "$game/EasyAntiCheat/Settings.json" ] || echo '{ "productid": "stand-in-product" }' > "$game/EasyAntiCheat/Settings.json"

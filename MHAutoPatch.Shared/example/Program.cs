@@ -4,7 +4,7 @@ using MHAutoPatch.Shared;
 
 // The shared library in one run: signs and verifies the manifest file it is given, seals and
 // unseals a value, and prints an object path.
-// Usage: dotnet run --project 001_MHAutoPatchShared/example -- manifest.json
+// Usage: dotnet run --project MHAutoPatch.Shared/example -- manifest.json
 if (args.Length != 1)
 {
     Console.Error.WriteLine("usage: MHAutoPatch.Shared.Example <manifest.json>");
